@@ -164,8 +164,8 @@ public class Pear : Unit, ILevelLayerOptions
 	protected override void ActivateSecondaryCombo()
 	{
 		base.ActivateSecondaryCombo();
-		// The leap target sits 7.5 units ahead, farther than the 4 unit jump itself.
-		SecondaryCombo.Activate(actionFacing * 7.5f, actionFacing);
+		// The slam's area sits where the 4 unit jump lands.
+		SecondaryCombo.Activate(actionFacing * secondaryComboJumpDistance, actionFacing);
 	}
 
 	/// <summary>
