@@ -16,8 +16,7 @@ for (int index = 0; index < fighters.Length; ++index)
 	Console.WriteLine($"{fighters[index].gameObject.name} options: {string.Join(", ", names.Select((name, option) => $"{option} {name}"))}");
 	if (index < args.Length)
 	{
-		int option = Array.IndexOf(names, args[index]);
-		options.ApplyOption(option >= 0 ? option : int.Parse(args[index]));
+		options.ApplyOption(int.Parse(args[index]));
 	}
 	Console.WriteLine($"{fighters[index].gameObject.name} plays as {names[options.GetCurrentOption()]}");
 }

@@ -17,9 +17,6 @@ public class ActionStage
 	}
 }
 
-/// <summary>
-/// What a stage runs: started with the stage, updated each frame, ended with it.
-/// </summary>
 public abstract class ActionComponent
 {
 	protected Action action;
@@ -37,17 +34,11 @@ public abstract class ActionComponent
 	{
 	}
 
-	/// <summary>
-	/// Called on every component of the action when it leaves its running stages.
-	/// </summary>
 	public virtual void Finish()
 	{
 	}
 }
 
-/// <summary>
-/// Runs its stages in order, each for its time; ready again after the last one.
-/// </summary>
 public class Action
 {
 	private static int activations;
@@ -68,9 +59,6 @@ public class Action
 		this.stages = stages;
 	}
 
-	/// <summary>
-	/// The caster's position (at activation, or now when following it) plus the offset.
-	/// </summary>
 	public Vector3 Position(bool followCaster)
 	{
 		return (followCaster ? caster.transform.position : origin) + offset;
@@ -109,9 +97,6 @@ public class Action
 		}
 	}
 
-	/// <summary>
-	/// Ends the running stages at once; the cooldown, if any, still runs.
-	/// </summary>
 	public void Interrupt()
 	{
 		if (!Ready() && !CheckStageType(ActionStage.Type.Cooldown))
@@ -146,6 +131,10 @@ public class Action
 			{
 				component.Start(this);
 			}
+			if (CheckStageType(ActionStage.Type.Hold) && !caster.Holds(this))
+			{
+				Enter(stage + 1);
+			}
 		}
 	}
 
@@ -174,9 +163,6 @@ public class Action
 		return sum;
 	}
 
-	/// <summary>
-	/// Time left in the current and later stages of that type; 0 when ready.
-	/// </summary>
 	public float GetTime(ActionStage.Type type)
 	{
 		float sum = 0f;

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// What a search does to each target it hits: when it applies, each frame of its stage, and when
-/// the stage ends.
-/// </summary>
 public abstract class ActionEffect
 {
 	public virtual void Apply(Action action, Unit target)
@@ -19,9 +15,6 @@ public abstract class ActionEffect
 	}
 }
 
-/// <summary>
-/// Damage and a push away from the caster; with interrupt the target's running action ends.
-/// </summary>
 public class DamageEffect : ActionEffect
 {
 	private readonly float push;
@@ -42,8 +35,7 @@ public class DamageEffect : ActionEffect
 }
 
 /// <summary>
-/// Each frame draws the targets onto the line through the center, by the given share of their
-/// offset along the axis (local to axes).
+/// Each frame takes the given share of the targets' offset from center along axes' local axis.
 /// </summary>
 public class PersistentMagnetEffect : ActionEffect
 {
@@ -67,9 +59,6 @@ public class PersistentMagnetEffect : ActionEffect
 	}
 }
 
-/// <summary>
-/// Each frame moves the targets at speed along the transform's local direction.
-/// </summary>
 public class PersistentPushEffect : ActionEffect
 {
 	private readonly float speed;

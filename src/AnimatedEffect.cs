@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A one-shot effect that plays for its time and goes back to its pool; its art is a blank
-/// placeholder.
-/// </summary>
 public class AnimatedEffect : MonoBehaviour
 {
 	public float timeLeft;

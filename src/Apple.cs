@@ -221,15 +221,15 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
 		}
 		else if (PrimaryAction.CheckStageType(ActionStage.Type.Execute))
 		{
-			// Inside the first execute stage the remaining time counts; in the second, damage is
-			// already live, so zero.
+			// Inside the first execute stage the time left before the attack stage counts; in the
+			// second, damage is already live, so zero.
 			if (PrimaryAction.GetStageIndexWithinType() != 0)
 			{
 				return 0f;
 			}
 			else
 			{
-				return PrimaryAction.GetTime(ActionStage.Type.Execute);
+				return PrimaryAction.GetTime(ActionStage.Type.Execute) - primaryAttackTime;
 			}
 		}
 		else

@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// Base of the searches: the area searched, its own or that of the search it chains from, and the
-/// enemies found there. The first search of a chain shows the area with a splat from its pool.
-/// </summary>
 public abstract class AttackComponent : ActionComponent
 {
 	public List<Unit> targets = new List<Unit>();
@@ -25,7 +21,7 @@ public abstract class AttackComponent : ActionComponent
 	}
 
 	/// <summary>
-	/// With followCaster the area moves with the caster; else it stays where the action started.
+	/// With followCaster the area moves with the caster, else it stays where the action started.
 	/// </summary>
 	protected AttackComponent(Unit caster, ObjectPool<Splat> pool, SearchArea area, float opacity, bool followCaster)
 	{
@@ -66,9 +62,6 @@ public abstract class AttackComponent : ActionComponent
 	}
 }
 
-/// <summary>
-/// Shows its area and searches it each frame while its stage runs.
-/// </summary>
 public class SearchChannelComponent : AttackComponent
 {
 	public SearchChannelComponent(Unit caster, ObjectPool<Splat> pool, SearchArea area, float opacity = 1f, bool followCaster = true) : base(caster, pool, area, opacity, followCaster)
@@ -92,9 +85,6 @@ public class SearchChannelComponent : AttackComponent
 	}
 }
 
-/// <summary>
-/// Keeps the channel's area shown and searched through the hold.
-/// </summary>
 public class SearchHoldComponent : SearchChannelComponent
 {
 	public SearchHoldComponent(SearchChannelComponent channel) : base(channel)
@@ -103,15 +93,14 @@ public class SearchHoldComponent : SearchChannelComponent
 }
 
 /// <summary>
-/// Applies its effects to the enemies in the area. With useTracker it skips the targets that the
-/// action has hit already and marks those it hits; with hideArea the area's splat goes back to
-/// its pool when the stage ends.
+/// With useTracker it skips targets the action hit already and marks those it hits; with hideArea
+/// the area's splat goes back to its pool when the stage ends.
 /// </summary>
 public class SearchExecuteComponent : AttackComponent
 {
 	/// <summary>
-	/// Search: searches the area anew. Fixed: keeps the targets of the search it chains from.
-	/// Reverse: keeps them too, and applies its effects when its stage ends instead of when it starts.
+	/// Search: searches anew. Fixed: keeps the chained search's targets. Reverse: keeps them and
+	/// applies its effects at the stage's end instead of its start.
 	/// </summary>
 	public enum Type { Search, Fixed, Reverse }
 
@@ -131,9 +120,6 @@ public class SearchExecuteComponent : AttackComponent
 	{
 	}
 
-	/// <summary>
-	/// Makes and shows its own area.
-	/// </summary>
 	public SearchExecuteComponent(Unit caster, ObjectPool<Splat> pool, SearchArea area, ActionEffect[] effects, TargetTracker tracker, float opacity, bool followCaster, bool useTracker, bool hideArea, Type type) : base(caster, pool, area, opacity, followCaster)
 	{
 		Set(effects, tracker, useTracker, hideArea, type);
@@ -197,24 +183,15 @@ public class SearchExecuteComponent : AttackComponent
 	}
 }
 
-/// <summary>
-/// Shared by the passes of one action so that one activation hits a target once.
-/// </summary>
 public class TargetTracker
 {
-	private readonly HashSet<Unit> hit = new HashSet<Unit>();
-	private int activation;
+	private readonly HashSet<(Unit, int)> hit = new HashSet<(Unit, int)>();
 
 	/// <summary>
-	/// True the first time the target is hit within the action's current activation.
+	/// True the first time the target is hit within one activation of the action.
 	/// </summary>
 	public bool Hit(Unit target, Action action)
 	{
-		if (action.activation != activation)
-		{
-			hit.Clear();
-			activation = action.activation;
-		}
-		return hit.Add(target);
+		return hit.Add((target, action.activation));
 	}
 }

@@ -3,9 +3,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// After the delay, moves the transform along the action's facing at speed (negative: backwards)
-/// for the time. With stopWhenStunned it halts while its unit is stunned; without
-/// passThroughUnits it stops short of other units.
+/// Moves along the action's facing after the delay; with stopWhenStunned it halts while stunned,
+/// without passThroughUnits it stops short of other units.
 /// </summary>
 public class MoveComponent : ActionComponent
 {
@@ -49,9 +48,6 @@ public class MoveComponent : ActionComponent
 	}
 }
 
-/// <summary>
-/// Runs the first component when the condition holds at the start of the stage, else the second.
-/// </summary>
 public class ConditionalComponent : ActionComponent
 {
 	private readonly Unit unit;
@@ -86,8 +82,7 @@ public class ConditionalComponent : ActionComponent
 }
 
 /// <summary>
-/// Sets the unit's animator parameter to the value once the delay has passed in the stage; with
-/// no value it holds the parameter true through the stage and clears it when the stage ends.
+/// Sets the parameter to the value after the delay; with no value, true through the stage only.
 /// </summary>
 public class AnimationTriggerComponent : ActionComponent
 {
@@ -150,9 +145,6 @@ public class AddInvulnerabilityComponent : ActionComponent
 	}
 }
 
-/// <summary>
-/// Lifts the unit on an arc of that height over the stage, back to the ground at its end.
-/// </summary>
 public class JumpComponent : ActionComponent
 {
 	private readonly Unit unit;
@@ -192,8 +184,7 @@ public class JumpComponent : ActionComponent
 }
 
 /// <summary>
-/// Turns the unit the given degrees from the action's facing when the stage starts; unless keep,
-/// it faces the action's facing again when the stage ends.
+/// Turns the unit from the action's facing at the stage's start; unless keep, back at its end.
 /// </summary>
 public class SetFacingDirectionComponent : ActionComponent
 {

@@ -1,9 +1,6 @@
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// What drives a unit: movement, the primary and secondary buttons and the ground point aimed at.
-/// </summary>
 public abstract class UnitInput
 {
 	public Vector3 movement;
@@ -11,9 +8,6 @@ public abstract class UnitInput
 	public bool secondary;
 	protected Vector3 target;
 
-	/// <summary>
-	/// Refreshes the input once a frame, before the unit reads it.
-	/// </summary>
 	public abstract void Read();
 
 	public Vector3 GetActionTarget()
@@ -23,8 +17,7 @@ public abstract class UnitInput
 }
 
 /// <summary>
-/// Reads the devices. The camera looks straight down, one screen unit to one ground unit, so the
-/// mouse's x and y are the ground's x and z.
+/// Reads the devices; the top-down camera maps the mouse's x and y to the ground's x and z.
 /// </summary>
 public class PlayerInput : UnitInput
 {
@@ -38,9 +31,8 @@ public class PlayerInput : UnitInput
 }
 
 /// <summary>
-/// The computer opponent of both fighters. From difficulty 1 it walks to the nearest enemy,
-/// attacks within reach and follows up with the secondary combo; from difficulty 2 it also reads
-/// the enemy's danger estimates to parry or, when it cannot, to evade with its secondary action.
+/// From difficulty 1 it walks to the nearest enemy, attacks in reach and combos; from 2 it reads
+/// the enemy's danger estimates to parry or else evade with its secondary action.
 /// </summary>
 public class AIInput : UnitInput
 {
@@ -50,6 +42,7 @@ public class AIInput : UnitInput
 	private readonly float minReach;
 	private readonly float maxReach;
 	private readonly bool evadeAway;
+	private float lastDanger = Mathf.Infinity;
 
 	public AIInput(Unit unit, int difficulty, float minReach, float maxReach, bool evadeAway)
 	{
@@ -74,22 +67,23 @@ public class AIInput : UnitInput
 		Vector3 toEnemy = target - position;
 		float distance = toEnemy.magnitude;
 		IGiveAIInfo info = enemy;
-		if (difficulty >= 2 && distance < threatDistance && info.AdvancedTimeToDanger() < unit.parryDuration / 2f)
+		float danger = difficulty >= 2 && distance < threatDistance ? info.AdvancedTimeToDanger() : Mathf.Infinity;
+		// An enemy whose danger falls below our own is attacking: wait to parry or evade.
+		bool defending = danger < lastDanger && danger < unit.TimeToDanger();
+		lastDanger = danger;
+		if (danger < unit.parryDuration / 2f)
 		{
 			primary = info.CanBeParried() && unit.CanParry();
 			secondary = !primary;
 			target = secondary && evadeAway ? position - toEnemy : target;
 			return;
 		}
-		primary = distance >= minReach && distance <= maxReach && unit.PrimaryAction.Ready();
+		primary = !defending && distance >= minReach && distance <= maxReach && unit.PrimaryAction.Ready();
 		secondary = unit.PrimaryAction.CheckStageType(ActionStage.Type.Execute);
 		movement = distance > maxReach ? toEnemy.normalized : distance < minReach ? -toEnemy.normalized : Vector3.zero;
 	}
 }
 
-/// <summary>
-/// The danger estimates that a computer opponent reads from the unit it fights.
-/// </summary>
 public interface IGiveAIInfo
 {
 	float TimeToDanger();

@@ -1,9 +1,6 @@
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// The start: at Start it loads every unit in the scene for play.
-/// </summary>
 public class Main : MonoBehaviour
 {
 	public static Main instance;
@@ -21,10 +18,6 @@ public class Main : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// True when a living enemy is within distance and inside the cone of full width angle (radians)
-	/// around the caster's facing.
-	/// </summary>
 	public bool UnitHasEnemyInFront(Unit caster, float distance, float angle)
 	{
 		SearchArea cone = new SectorSearchArea(distance, angle);

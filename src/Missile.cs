@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// Flies along its facing until it reaches an enemy or its range, then runs its components there
-/// and goes back to its pool; its art is a blank placeholder.
-/// </summary>
 public class Missile : MonoBehaviour
 {
 	private const float hitRadius = 0.5f;

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// After the delay into its stage, launches a missile from the pool at the action's position along
-/// its facing, with the speed, the range and what the missile does where it stops.
-/// </summary>
 public class LaunchMissileComponent : ActionComponent
 {
 	private readonly Unit caster;
@@ -44,18 +40,11 @@ public class LaunchMissileComponent : ActionComponent
 	}
 }
 
-/// <summary>
-/// What a missile does once it has stopped; true when done.
-/// </summary>
 public abstract class MissileComponent
 {
 	public abstract bool Run(Missile missile);
 }
 
-/// <summary>
-/// The delay after the missile stops, shows the impact effect there and hits the enemies in the
-/// area with the damage and the push.
-/// </summary>
 public class DelayedExplosionMissileComponent : MissileComponent
 {
 	private const float effectTime = 0.5f;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A number of instances of a prefab, made at once; an instance is free again once deactivated.
-/// </summary>
 public class ObjectPool<T> where T : Component, new()
 {
 	private readonly List<T> objects = new List<T>();
@@ -19,9 +16,6 @@ public class ObjectPool<T> where T : Component, new()
 		}
 	}
 
-	/// <summary>
-	/// The first free instance, activated; when none is free, the first one is taken back.
-	/// </summary>
 	public T Get()
 	{
 		T item = objects.Find(each => !each.gameObject.activeSelf) ?? objects[0];

@@ -1,16 +1,10 @@
 using UnityEngine;
 
-/// <summary>
-/// A shape on the ground, placed at a point and turned to a facing.
-/// </summary>
 public abstract class SearchArea
 {
 	public abstract bool Contains(Vector3 position, Vector3 facing, Vector3 point);
 }
 
-/// <summary>
-/// The circle sector of that radius and full angle (radians) around the facing.
-/// </summary>
 public class SectorSearchArea : SearchArea
 {
 	private readonly float radius;
@@ -31,7 +25,7 @@ public class SectorSearchArea : SearchArea
 }
 
 /// <summary>
-/// The rectangle of that width and length centred on the position, its length along the facing.
+/// Centred on the position, its length along the facing.
 /// </summary>
 public class RectangularSearchArea : SearchArea
 {

@@ -4,8 +4,7 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// A fighter: health, push, stun, invulnerability and the parry window. Each frame it walks and
-/// starts its actions and queued combos from its current input.
+/// Each frame a unit walks and starts its actions and queued combos from its input.
 /// </summary>
 public abstract class Unit : MonoBehaviour, IGiveAIInfo
 {
@@ -13,9 +12,6 @@ public abstract class Unit : MonoBehaviour, IGiveAIInfo
 	private const float walkSpeed = 5f;
 	private const float pushTime = 0.1f;
 
-	/// <summary>
-	/// Called with the source, the target and the damage of every hit that lands.
-	/// </summary>
 	public static System.Action<Unit, Unit, int> onHit;
 
 	public int health;
@@ -118,26 +114,16 @@ public abstract class Unit : MonoBehaviour, IGiveAIInfo
 		return new[] { PrimaryAction, PrimaryCombo, SecondaryAction, SecondaryCombo };
 	}
 
-	/// <summary>
-	/// Whether the input still holds the button that started the action.
-	/// </summary>
 	public bool Holds(Action action)
 	{
 		return action == PrimaryAction ? CurrentInput.primary : action == SecondaryAction && CurrentInput.secondary;
 	}
 
-	/// <summary>
-	/// Every other unit still in play; dead units have left it.
-	/// </summary>
 	public IEnumerable<Unit> Enemies()
 	{
 		return FindObjectsOfType<Unit>().Where(unit => unit != this);
 	}
 
-	/// <summary>
-	/// Damage and a push away from the point (along the source's facing where they meet), unless
-	/// the unit is invulnerable or parries a source that can be parried.
-	/// </summary>
 	public void TakeDamage(Unit source, Vector3 from, int damage, float push, bool interrupt)
 	{
 		if (invulnerableTime > 0f || (parryTime > 0f && source.CanBeParried()))
@@ -188,9 +174,6 @@ public abstract class Unit : MonoBehaviour, IGiveAIInfo
 	public abstract int GetAIDifficulty();
 	public abstract void SetAI(int difficulty);
 
-	/// <summary>
-	/// Seconds from the point where the attack can no longer be stopped until it hits.
-	/// </summary>
 	public virtual float FixedTimeToDanger()
 	{
 		return 0f;
@@ -200,8 +183,7 @@ public abstract class Unit : MonoBehaviour, IGiveAIInfo
 public static class AnimatorExtensions
 {
 	/// <summary>
-	/// Sets the speed parameter (of the first or the second variant of the clip) so that the clip
-	/// lasts the given seconds; the placeholder clips last one second.
+	/// Sets the speed of the clip's first or second variant so that the clip, 1 s long, lasts seconds.
 	/// </summary>
 	public static void SetAnimationTime(this Animator animator, string parameter, float seconds, bool firstVariant = true)
 	{

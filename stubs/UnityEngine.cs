@@ -68,9 +68,6 @@ namespace UnityEngine
 		public void SetActive(bool value) => activeSelf = value;
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-		/// <summary>
-		/// Adds the component and calls its Awake, as the engine does.
-		/// </summary>
 		public T AddComponent<T>() where T : Component, new()
 		{
 			T component = new T { gameObject = this };
@@ -95,7 +92,7 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 direction)
 		{
 			Vector3 right = new Vector3(forward.z, 0f, -forward.x);
-			return right * direction.x + new Vector3(0f, direction.y, 0f) + forward * direction.z;
+			return right * direction.x + forward * direction.z;
 		}
 	}
 
@@ -120,7 +117,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// The devices' state: the host sets axes and buttons by name (1 = held) and the mouse point.
+	/// The devices' state, set by the host: axes and buttons (1 = held) by name, and the mouse.
 	/// </summary>
 	public static class Input
 	{
@@ -131,8 +128,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// The host's part: one frame calls Start on components not yet started, then Update, on active
-	/// objects only, with Time.deltaTime set.
+	/// The host's part: a frame runs Start where not yet run, then Update, on active objects.
 	/// </summary>
 	public static class EngineLoop
 	{
@@ -153,9 +149,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>
-		/// Empties the scene, as loading a new one would.
-		/// </summary>
 		public static void Clear() => objects.Clear();
 
 		internal static void Call(Component component, string method)
