@@ -47,27 +47,27 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
 		});
 		ActionComponent primaryAttackWalk = new AnimationTriggerComponent(this, "Walk", false);
 		ActionComponent primaryAttackIdle = new AnimationTriggerComponent(this, "Idle", false, primaryTravelTime);
-		ActionComponent primaryPreAttackProjectionStart = new SearchChannelComponent(this, new ObjectPool<Splat>("AppleAttackSplat", 5), new SectorSearchArea(attackRadius, degs * Mathf.Deg2Rad), 1f);
-		ActionComponent primaryPreAttackProjectionHold = new SearchHoldComponent(primaryPreAttackProjectionStart as SearchChannelComponent);
+		SearchChannelComponent primaryPreAttackProjectionStart = new SearchChannelComponent(this, new ObjectPool<Splat>("AppleAttackSplat", 5), new SectorSearchArea(attackRadius, degs * Mathf.Deg2Rad), 1f);
+		SearchHoldComponent primaryPreAttackProjectionHold = new SearchHoldComponent(primaryPreAttackProjectionStart);
 		// Reuses the hold's search result with Fixed type and no effects; the real damage pass
 		// below chains from this one so both hit the same area.
-		ActionComponent fatalPrimaryPreAttackProjectionExecute = new SearchExecuteComponent(primaryPreAttackProjectionHold as AttackComponent, (ActionEffect[])null, null, true, false, SearchExecuteComponent.Type.Fixed);
+		SearchExecuteComponent primaryPreAttackProjectionExecute = new SearchExecuteComponent(primaryPreAttackProjectionHold, (ActionEffect[])null, null, true, false, SearchExecuteComponent.Type.Fixed);
 		ActionComponent primaryPreAttackStart = new AnimationTriggerComponent(this, "Ready", true);
 		// Only this pass applies push 15 and 1 damage; it builds on the fixed search above, so
 		// reordering these constructors breaks the chain.
-		ActionComponent primaryAttackProjectionExecute = new SearchExecuteComponent(fatalPrimaryPreAttackProjectionExecute as AttackComponent, new DamageEffect(attackPush, attackDamage), null, true, true);
+		ActionComponent primaryAttackProjectionExecute = new SearchExecuteComponent(primaryPreAttackProjectionExecute, new DamageEffect(attackPush, attackDamage), null, true, true);
 
 		PrimaryAction = new Action(this, new ActionStage[]{
 			new ActionStage(ActionStage.Type.Channel, primaryChannelTime, primaryAttackTravel, primaryPreAttackProjectionStart, primaryAttackWalk, primaryAttackIdle),
 			new ActionStage(ActionStage.Type.Hold, 0.75f, primaryPreAttackProjectionHold),
-			new ActionStage(ActionStage.Type.Execute, primaryReadyTime, fatalPrimaryPreAttackProjectionExecute, primaryPreAttackStart),
+			new ActionStage(ActionStage.Type.Execute, primaryReadyTime, primaryPreAttackProjectionExecute, primaryPreAttackStart),
 			new ActionStage(ActionStage.Type.Execute, primaryAttackTime, primaryAttackProjectionExecute),
 			new ActionStage(ActionStage.Type.Cooldown, 0.75f)
 		});
 		// The combo reuses the same component instances as the last two execute stages of the main
 		// attack, so a change to those components changes both.
 		PrimaryCombo = new Action(this, new ActionStage[]{
-			new ActionStage(ActionStage.Type.Execute, primaryReadyTime, fatalPrimaryPreAttackProjectionExecute, primaryPreAttackStart),
+			new ActionStage(ActionStage.Type.Execute, primaryReadyTime, primaryPreAttackProjectionExecute, primaryPreAttackStart),
 			new ActionStage(ActionStage.Type.Execute, primaryAttackTime, primaryAttackProjectionExecute)
 		});
 
