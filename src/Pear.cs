@@ -67,17 +67,17 @@ public class Pear : Unit, ILevelLayerOptions
 		});
 
 		// Secondary Action
-		MissileComponent[] m = new MissileComponent[1];
-		m[0] = new DelayedExplosionMissileComponent(new ObjectPool<AnimatedEffect>("PearSecondaryMissileImpact", 5), 0, 17f, 0.05f, new CircularSearchArea(1.5f));
+		MissileComponent[] missiles = new MissileComponent[1];
+		missiles[0] = new DelayedExplosionMissileComponent(new ObjectPool<AnimatedEffect>("PearSecondaryMissileImpact", 5), 0, 17f, 0.05f, new CircularSearchArea(1.5f));
 		AnimationTriggerComponent launchTrigger = new AnimationTriggerComponent(this, "Missile");
-		ActionComponent preMissileLaunch = new LaunchMissileComponent(this, new ObjectPool<Missile>("PearSecondaryMissile", 5), m, 10f, 8f, 0f);
+		ActionComponent launchMissile = new LaunchMissileComponent(this, new ObjectPool<Missile>("PearSecondaryMissile", 5), missiles, 10f, 8f, 0f);
 		// Negative speed moves backwards: 2.5 / 0.15 = about 16.7 units/s while the missile
 		// leaves.
 		ActionComponent movement = new MoveComponent(transform, -secondaryMoveDistance / secondaryMoveTime, secondaryMoveTime, 0f, true, false);
 
 		SecondaryAction = new Action(this, new ActionStage[]{
 			new ActionStage(ActionStage.Type.Execute, secondaryDelay, launchTrigger),
-			new ActionStage(ActionStage.Type.Execute, secondaryMoveTime, preMissileLaunch, movement),
+			new ActionStage(ActionStage.Type.Execute, secondaryMoveTime, launchMissile, movement),
 			new ActionStage(ActionStage.Type.Cooldown, 3f)
 		});
 
@@ -88,16 +88,16 @@ public class Pear : Unit, ILevelLayerOptions
 		var sweepSearchExecute = new SearchExecuteComponent(this, new ObjectPool<Splat>("PearSweepSplat", 5), new SectorSearchArea(3f, 360f * Mathf.Deg2Rad * 0.5f), (ActionEffect[])null, null, 1f, true, false, false, SearchExecuteComponent.Type.Fixed);
 		// Only this pass applies push 20 and 1 damage; it reuses the sweep search made one stage
 		// earlier.
-		var invalidPlayerProjectionExecute = new SearchExecuteComponent(sweepSearchExecute, new DamageEffect(20f, 1, false), null, true, true);
+		var sweepProjectionExecute = new SearchExecuteComponent(sweepSearchExecute, new DamageEffect(20f, 1, false), null, true, true);
 		// Both components turn the unit 180 degrees; the flags differ so one applies during the
 		// backward travel and the other for the sweep.
-		ActionComponent stopComboTravel = new SetFacingDirectionComponent(this, 180f, false);
-		ActionComponent startComboTravel = new SetFacingDirectionComponent(this, 180f);
+		ActionComponent turnDuringComboTravel = new SetFacingDirectionComponent(this, 180f, false);
+		ActionComponent turnForSweep = new SetFacingDirectionComponent(this, 180f);
 
 		PrimaryCombo = new Action(this, new ActionStage[]{
-			new ActionStage(ActionStage.Type.Execute, primaryComboMoveTime, comboTravel, triggerBackRoll, triggerBackRollStop, stopComboTravel),
+			new ActionStage(ActionStage.Type.Execute, primaryComboMoveTime, comboTravel, triggerBackRoll, triggerBackRollStop, turnDuringComboTravel),
 			new ActionStage(ActionStage.Type.Execute, primaryComboReadyTime, sweepSearchExecute),
-			new ActionStage(ActionStage.Type.Execute, primaryComboSweepTime, invalidPlayerProjectionExecute, startComboTravel)
+			new ActionStage(ActionStage.Type.Execute, primaryComboSweepTime, sweepProjectionExecute, turnForSweep)
 		});
 
 		// Secondary Combo
@@ -105,17 +105,17 @@ public class Pear : Unit, ILevelLayerOptions
 		ActionComponent projectionSecondary = new SearchExecuteComponent(search, new DamageEffect(15f, 2, true));
 		// 4 / 0.33 = about 12.1 units/s so the leap covers secondaryComboJumpDistance;
 		// invulnerability lasts the same 0.33 s.
-		ActionComponent start1 = new MoveComponent(transform, secondaryComboJumpDistance / secondaryComboJumpTime, secondaryComboJumpTime, 0f);
-		ActionComponent start2 = new JumpComponent(this, 3f);
-		ActionComponent start3 = new AddInvulnerabilityComponent(this, secondaryComboJumpTime);
-		AnimationTriggerComponent startAnim1 = new AnimationTriggerComponent(this, "Jump", true);
-		AnimationTriggerComponent startAnim2 = new AnimationTriggerComponent(this, "Jump", false);
-		AnimationTriggerComponent endAnim1 = new AnimationTriggerComponent(this, "FinishJump", true, secondaryComboExecuteTime - 0.01f); // We subtract 0.01 seconds as it helps the animation process.
+		ActionComponent leapMove = new MoveComponent(transform, secondaryComboJumpDistance / secondaryComboJumpTime, secondaryComboJumpTime, 0f);
+		ActionComponent leapJump = new JumpComponent(this, 3f);
+		ActionComponent leapInvulnerability = new AddInvulnerabilityComponent(this, secondaryComboJumpTime);
+		AnimationTriggerComponent jumpTrigger = new AnimationTriggerComponent(this, "Jump", true);
+		AnimationTriggerComponent jumpResetTrigger = new AnimationTriggerComponent(this, "Jump", false);
+		AnimationTriggerComponent finishJumpTrigger = new AnimationTriggerComponent(this, "FinishJump", true, secondaryComboExecuteTime - 0.01f); // We subtract 0.01 seconds as it helps the animation process.
 		
 		SecondaryCombo = new Action(this, new ActionStage[]{
-			new ActionStage(ActionStage.Type.Execute, secondaryComboPrepareTime, startAnim2, startAnim1),
-			new ActionStage(ActionStage.Type.Execute, secondaryComboJumpTime, start1, start2, start3, search),
-			new ActionStage(ActionStage.Type.Execute, secondaryComboExecuteTime, projectionSecondary, endAnim1)
+			new ActionStage(ActionStage.Type.Execute, secondaryComboPrepareTime, jumpResetTrigger, jumpTrigger),
+			new ActionStage(ActionStage.Type.Execute, secondaryComboJumpTime, leapMove, leapJump, leapInvulnerability, search),
+			new ActionStage(ActionStage.Type.Execute, secondaryComboExecuteTime, projectionSecondary, finishJumpTrigger)
 		});
 
 		usePrimaryCombo = true;
